@@ -256,6 +256,17 @@ namespace PingDeli
             return Convert.ToDouble(y);
         }
 
+        private void addToGraph(PingHost ph)
+        {
+            // Dates give the X and round trips the Y of the host's points
+            ph.datesDataSource.SetXMapping(Xconvert);
+            ph.numberOpenDataSource.SetYMapping(Yconvert);
+
+            // Add the host's line and its markers to the graph
+            plotter.Children.Add(new LineGraph(ph.compositeDataSource));
+            plotter.Children.Add(new MarkerPointsGraph(ph.compositeDataSource));
+        }
+
         private void treeView1_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             TreeViewItem selectedItem = (TreeViewItem)treeView1.SelectedItem;
