@@ -115,9 +115,9 @@ namespace PingDeli
                         StatusBarText1.Text = "Host is already being pinged.";
                         hostText.Background = Brushes.Pink;
 
-                        // Forcing the host invalid sends it down the failure branch. The status
-                        // bar then shows its replyText, which is empty after a successful
-                        // constructor ping.
+                        // Forcing the host invalid sends it down the failure branch, and the
+                        // status bar then shows its replyText.
+                        ph.replyText = "Host is already being pinged.";
                         ph.setValid(false);
                     }
                 }

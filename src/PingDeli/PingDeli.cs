@@ -207,9 +207,8 @@ namespace PingDeli
                     addPoint(d, DateTime.Now, respTime);
 
                     responseMax = respTime > responseMax ? respTime : responseMax;
-                    // 0 marks "no sample yet". A real 0 ms round trip resets the minimum to the
-                    // next sample instead.
-                    responseMin = responseMin == 0 ? respTime : responseMin;
+                    // The first successful reply sets the minimum outright.
+                    responseMin = responseCount == 0 ? respTime : responseMin;
                     responseMin = respTime < responseMin ? respTime : responseMin;
                     responseTotal += respTime;
                     responseCount++;
@@ -227,13 +226,11 @@ namespace PingDeli
                     ChangeTreeViewItemLabel(tvItemPacketsRX, "Packets Received: " + packetsRX.ToString());
                     ChangeTreeViewItemLabel(tvItemPacketsLost, "Packets Lost: " + packetsLoss);
 
-                    // This is a ratio, not a percentage. For example, 1 lost out of 4 sent shows
-                    // 0.25%. The count row uses packetsLoss only when a reply succeeds.
-                    Decimal percentPacketLoss = packetsLoss/ packetsTX;
+                    // A percentage: for example, 1 lost out of 4 sent shows 25.00%. The count row
+                    // uses packetsLoss only when a reply succeeds.
+                    Decimal percentPacketLoss = packetsLoss * 100 / packetsTX;
                     string s_percentPacketLoss = percentPacketLoss.ToString("0.00")+"%";
-                    // This writes the loss ratio into the Received row, overwriting the count that
-                    // was set just above.
-                    ChangeTreeViewItemLabel(tvItemPacketsRX, "Packets Lost: " + s_percentPacketLoss);
+                    ChangeTreeViewItemLabel(tvItemPacketsLost, "Packets Lost: " + s_percentPacketLoss);
                     
                 }
                 else
