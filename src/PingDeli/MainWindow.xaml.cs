@@ -68,6 +68,9 @@ namespace PingDeli
         /// </summary>
         private void PingCompletedCallback(object sender, System.Net.NetworkInformation.PingCompletedEventArgs e)
         {
+            // SendPing makes a Ping for each send: release it now that the send is done.
+            ((System.Net.NetworkInformation.Ping)sender).Dispose();
+
             // If the operation was canceled, display a message to the user.
             if (e.Cancelled)
             {

@@ -66,8 +66,9 @@ namespace PingDeli
         {
             try
             {
-                System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping();
-                System.Net.NetworkInformation.PingReply pr = ping.Send(_hostname);
+                System.Net.NetworkInformation.PingReply pr;
+                using (System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping())
+                    pr = ping.Send(_hostname);
 
                 replyText = "";
 
@@ -191,10 +192,13 @@ namespace PingDeli
             }
             else
             {
-                // For a timeout, Address may be the default zero address, and that value
-                // overwrites the IP row.
-                ipv4 = reply.Address.ToString();
-                ChangeTreeViewItemLabel(tvItemIPV4, ipv4);
+                // Only a successful reply carries the host's own address: a timeout gives the zero
+                // address, so the IP row keeps the last real one.
+                if (reply.Status == IPStatus.Success)
+                {
+                    ipv4 = reply.Address.ToString();
+                    ChangeTreeViewItemLabel(tvItemIPV4, ipv4);
+                }
                 packetsTX ++;
 
                 if (reply.Status == IPStatus.Success)
@@ -226,8 +230,7 @@ namespace PingDeli
                     ChangeTreeViewItemLabel(tvItemPacketsRX, "Packets Received: " + packetsRX.ToString());
                     ChangeTreeViewItemLabel(tvItemPacketsLost, "Packets Lost: " + packetsLoss);
 
-                    // A percentage: for example, 1 lost out of 4 sent shows 25.00%. The count row
-                    // uses packetsLoss only when a reply succeeds.
+                    // A percentage: for example, 1 lost out of 4 sent shows 25.00%.
                     Decimal percentPacketLoss = packetsLoss * 100 / packetsTX;
                     string s_percentPacketLoss = percentPacketLoss.ToString("0.00")+"%";
                     ChangeTreeViewItemLabel(tvItemPacketsLost, "Packets Lost: " + s_percentPacketLoss);
@@ -242,6 +245,8 @@ namespace PingDeli
                     tbox.AppendText((statusText = DateTime.Now.ToString() + " - " + statusText) + "\r");
                     tbox.ScrollToEnd();
 
+                    ChangeTreeViewItemLabel(tvItemPacketsTX, "Packets Sent: " + packetsTX.ToString());
+                    ChangeTreeViewItemLabel(tvItemPacketsLost, "Packets Lost: " + (packetsLoss * 100 / packetsTX).ToString("0.00") + "%");
                     
                 }
             } 
@@ -261,8 +266,8 @@ namespace PingDeli
             switch (reply.Status)
             {
                 // On success, the text mirrors ping.exe output: address, payload size, round-trip
-                // time in ms and TTL.
-                case IPStatus.Success: statusText = "Reply from " + reply.Address + " bytes=" + reply.Buffer.Length + " time=" + reply.RoundtripTime + "ms TTL=" + reply.Options.Ttl; break;
+                // time in ms and, where the reply has options (an IPv6 reply has none), TTL.
+                case IPStatus.Success: statusText = "Reply from " + reply.Address + " bytes=" + reply.Buffer.Length + " time=" + reply.RoundtripTime + "ms" + (reply.Options != null ? " TTL=" + reply.Options.Ttl : ""); break;
                 case IPStatus.TimedOut: statusText = "Request timed out."; break;
                 case IPStatus.BadDestination: statusText = "Bad destination."; break;
                 case IPStatus.BadHeader: statusText = "Bad header."; break;
