@@ -192,17 +192,15 @@ namespace PingDeli
             }
             else
             {
-                // Only a successful reply carries the host's own address: a timeout gives the zero
-                // address, so the IP row keeps the last real one.
-                if (reply.Status == IPStatus.Success)
-                {
-                    ipv4 = reply.Address.ToString();
-                    ChangeTreeViewItemLabel(tvItemIPV4, ipv4);
-                }
                 packetsTX ++;
 
                 if (reply.Status == IPStatus.Success)
                 {
+                    // Only a successful reply carries the host's own address: a timeout gives the
+                    // zero address, so the IP row keeps the last real one.
+                    ipv4 = reply.Address.ToString();
+                    ChangeTreeViewItemLabel(tvItemIPV4, ipv4);
+
                     tbox.AppendText((statusText = DateTime.Now.ToString() + " - " + statusText) + "\r");
                     tbox.ScrollToEnd();
 
