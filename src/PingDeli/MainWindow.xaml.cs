@@ -263,7 +263,7 @@ namespace PingDeli
         {
             // Dates give the X and round trips the Y of the host's points
             ph.datesDataSource.SetXMapping(Xconvert);
-            ph.numberOpenDataSource.SetYMapping(Yconvert);
+            ph.timesDataSource.SetYMapping(Yconvert);
 
             // Add the host's line and its markers to the graph
             plotter.Children.Add(new LineGraph(ph.compositeDataSource));

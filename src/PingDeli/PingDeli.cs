@@ -23,7 +23,7 @@ namespace PingDeli
         public List<DateTime> dates;
         public List<double> times;
         public ObservableDataSource<DateTime> datesDataSource;
-        public ObservableDataSource<double> numberOpenDataSource;
+        public ObservableDataSource<double> timesDataSource;
 
         public CompositeDataSource compositeDataSource;
         public string ipv4;
@@ -101,8 +101,8 @@ namespace PingDeli
                     // The plain lists and the observable sources are both filled by addPoint. The
                     // chart reads the composite, which pairs each date with its time by position.
                     datesDataSource = new ObservableDataSource<DateTime>(dates);
-                    numberOpenDataSource = new ObservableDataSource<double>(times);
-                    compositeDataSource = new CompositeDataSource(datesDataSource, numberOpenDataSource);
+                    timesDataSource = new ObservableDataSource<double>(times);
+                    compositeDataSource = new CompositeDataSource(datesDataSource, timesDataSource);
 
                     tbox = new System.Windows.Controls.RichTextBox();
                     tbox.BorderThickness = new System.Windows.Thickness(0);
@@ -152,7 +152,7 @@ namespace PingDeli
             dates.Add(time);
             times.Add(value);
             datesDataSource.AppendAsync(d, time);
-            numberOpenDataSource.AppendAsync(d, value);
+            timesDataSource.AppendAsync(d, value);
         }
 
         public void hideTextBox()
