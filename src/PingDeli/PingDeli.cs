@@ -131,11 +131,7 @@ namespace PingDeli
         }
         public bool isValid() 
         { 
-            if(hostIsValid){
-                return true;
-            }
-            
-            return false;
+            return hostIsValid;
         }
 
         public void setValid(bool _valid)
@@ -201,7 +197,7 @@ namespace PingDeli
                     ipv4 = reply.Address.ToString();
                     ChangeTreeViewItemLabel(tvItemIPV4, ipv4);
 
-                    tbox.AppendText((statusText = DateTime.Now.ToString() + " - " + statusText) + "\r");
+                    tbox.AppendText(DateTime.Now.ToString() + " - " + statusText + "\r");
                     tbox.ScrollToEnd();
 
                     
@@ -226,21 +222,17 @@ namespace PingDeli
 
                     ChangeTreeViewItemLabel(tvItemPacketsTX, "Packets Sent: " + packetsTX.ToString());
                     ChangeTreeViewItemLabel(tvItemPacketsRX, "Packets Received: " + packetsRX.ToString());
-                    ChangeTreeViewItemLabel(tvItemPacketsLost, "Packets Lost: " + packetsLoss);
 
                     // A percentage: for example, 1 lost out of 4 sent shows 25.00%.
                     Decimal percentPacketLoss = packetsLoss * 100 / packetsTX;
-                    string s_percentPacketLoss = percentPacketLoss.ToString("0.00")+"%";
-                    ChangeTreeViewItemLabel(tvItemPacketsLost, "Packets Lost: " + s_percentPacketLoss);
+                    ChangeTreeViewItemLabel(tvItemPacketsLost, "Packets Lost: " + percentPacketLoss.ToString("0.00") + "%");
                     
                 }
                 else
                 {
-                    statusText = PingResponseText(reply);
-
                     packetsLoss++;
 
-                    tbox.AppendText((statusText = DateTime.Now.ToString() + " - " + statusText) + "\r");
+                    tbox.AppendText(DateTime.Now.ToString() + " - " + statusText + "\r");
                     tbox.ScrollToEnd();
 
                     ChangeTreeViewItemLabel(tvItemPacketsTX, "Packets Sent: " + packetsTX.ToString());
@@ -371,9 +363,7 @@ namespace PingDeli
         /// </summary>
         public string toText()
         {
-            var range = new TextRange(tbox.Document.ContentStart, tbox.Document.ContentEnd);
-            string result = range.Text;
-            return result;
+            return new TextRange(tbox.Document.ContentStart, tbox.Document.ContentEnd).Text;
         }
     }
 }
