@@ -88,10 +88,9 @@ namespace PingDeli
                 return;
             }
 
-            System.Net.NetworkInformation.PingReply reply = e.Reply;
             // The cast holds because SendPing always passes a PingHost as the user state.
             PingHost host = (PingHost) e.UserState;
-            host.processReply(this.Dispatcher,reply);
+            host.processReply(this.Dispatcher, e.Reply);
         }
 
         
@@ -128,8 +127,7 @@ namespace PingDeli
                 if (ph.isValid()) {
                     StatusBarText1.Text = "Host " + ph.host + " was added.";
 
-                    TreeViewItem tviHost = ph.GetParentTreeViewItem();
-                    treeView1.Items.Add(tviHost);
+                    treeView1.Items.Add(ph.GetParentTreeViewItem());
 
                     ContentGrid.Children.Add(ph.tbox);
                     ph.tbox.Visibility = Visibility.Visible;
@@ -256,7 +254,7 @@ namespace PingDeli
 
         private static double Yconvert(double y)
         {
-            return Convert.ToDouble(y);
+            return y;
         }
 
         private void addToGraph(PingHost ph)
@@ -337,7 +335,6 @@ namespace PingDeli
             {
                 // Save document
                 
-                string filename = dlg.FileName;
                 string body = "";
                 foreach (var _host in pingHosts)
                 {
@@ -348,7 +345,7 @@ namespace PingDeli
                 // The report links plot.png by a relative path, so the image is written beside the
                 // HTML file. Each save overwrites any plot.png already in that folder.
                 string html = renderHTML("PingDeli Report",body);
-                System.IO.File.WriteAllText(@filename, html);
+                System.IO.File.WriteAllText(dlg.FileName, html);
 
                 // Save plot as png
                 string path = new System.IO.FileInfo(dlg.FileName).Directory.FullName;
